@@ -32,17 +32,14 @@ namespace jxHost {
             return domain;
         }
 
-        private static IAspxRequestBroker Broker {
-            get { return (IAspxRequestBroker)AppDomain.CurrentDomain.GetData("broker"); }
-        }
-
         [Fact]
         public void SiteCallsReachTheHelper() {
             InSite(() => {
-                Broker.XSendFile(1, "a.txt", 2, 3, new byte[] { 4 }, true);
-                Broker.AddCacheData(5, 6, new byte[] { 7 });
-                Broker.WriteSiteLog(8, "log");
-                Broker.ReqEnd(9, false);
+                IAspxRequestBroker site = (IAspxRequestBroker)AppDomain.CurrentDomain.GetData("broker");
+                site.XSendFile(1, "a.txt", 2, 3, new byte[] { 4 }, true);
+                site.AddCacheData(5, 6, new byte[] { 7 });
+                site.WriteSiteLog(8, "log");
+                site.ReqEnd(9, false);
             });
             Assert.Equal(new[] { "X_SendFile 1 a.txt 2 3 4 True", "AddCacheData 5 6 7", "WriteSiteLog 8 log", "Close 9 False" }, helper.Calls);
         }
