@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace jxHost {
     public interface IAspxRequestBroker {
-        void XSendFile(int uid, string path, int offset, int size, byte[] httpHandle, bool initKeep);
+        void XSendFile(int reqId, string path, int offset, int size, byte[] httpHandle, bool initKeep);
         void AddCacheData(int reqId, int time, byte[] sBytes);
         void WriteSysLog(string msg);
 
@@ -42,8 +42,8 @@ namespace jxHost {
             return null;
         }
 
-        public void XSendFile(int uid, string path, int offset, int size, byte[] httpHandle, bool initKeep) {
-            aspHelper.X_SendFile(uid, path, offset, size, httpHandle, initKeep);
+        public void XSendFile(int reqId, string path, int offset, int size, byte[] httpHandle, bool initKeep) {
+            aspHelper.X_SendFile(reqId, path, offset, size, httpHandle, initKeep);
         }
 
         public void AddCacheData(int reqId, int time, byte[] sBytes) {
