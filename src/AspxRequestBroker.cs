@@ -33,7 +33,7 @@ namespace jxHost {
             IntPtr handleEnd = Marshal.GetFunctionPointerForDelegate(endCall);
             MonoAddInternalCall("jxHost.HostInternalCall::AspNetReqEnd", handleEnd);
 
-            idCall = GetDomainIdwithReqEnd;
+            idCall = GetDomainIdWithReqEnd;
             IntPtr handleId = Marshal.GetFunctionPointerForDelegate(idCall);
             MonoAddInternalCall("jxHost.HostInternalCall::GetDomainIdWithReqEndFunc", handleId);
         }
@@ -66,7 +66,7 @@ namespace jxHost {
             aspHelper.Close(reqId, isKeep);
         }
 
-        private int GetDomainIdwithReqEnd(IntPtr tmpAddr) {
+        private int GetDomainIdWithReqEnd(IntPtr tmpAddr) {
             return AppDomain.CurrentDomain.Id;
         }
 
