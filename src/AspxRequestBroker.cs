@@ -66,11 +66,11 @@ namespace jxHost {
             aspHelper.Close(reqId, isKeep);
         }
 
-        private int GetDomainIdWithReqEnd(IntPtr tmpAddr) {
+        private int GetDomainIdWithReqEnd(IntPtr instance) {
             return AppDomain.CurrentDomain.Id;
         }
 
-        private void ReqEnd(IntPtr tmpAddr, int reqId, bool isKeep) {
+        private void ReqEnd(IntPtr instance, int reqId, bool isKeep) {
             aspHelper.Close(reqId, isKeep);
         }
 
